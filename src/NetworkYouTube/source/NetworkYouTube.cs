@@ -83,8 +83,8 @@ namespace VVVV.Nodes
 		[ImportingConstructor()]
 		public NetworkYouTubeNode()
 		{
-			string[] g = new string[] { "Film", "Autos", "Music", "Animals", "Sports", "Shortmov", "Travel", "Games", "Videoblog", "People", "Comedy", "Entertainment", "News", "Howto", "Education", "Tech", "Nonprofit" };
-            EnumManager.UpdateEnum("YouTubeTags", "Tech", g);
+			string[] categories = new string[] { "Film", "Autos", "Music", "Animals", "Sports", "Shortmov", "Travel", "Games", "Videoblog", "People", "Comedy", "Entertainment", "News", "Howto", "Education", "Tech", "Nonprofit" };
+            EnumManager.UpdateEnum("YouTubeTags", "Tech", categories);
 		}
 
 		//called when data for any output pin is requested
